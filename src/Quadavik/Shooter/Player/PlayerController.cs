@@ -15,7 +15,7 @@ namespace Quadavik.Shooter.Player
 	/// Player-side Shooter: reads mouse, gamepad and keyboard each frame, owns the four weapons,
 	/// the hue tint and one timed powerup at a time.
 	/// </summary>
-	public class PlayerController : Shooter
+	public class PlayerController : Common.Shooter
 	{
 		private Vector3 _mouse3dPos = Vector3.zero;
 

@@ -1,0 +1,9 @@
+namespace Quadavik.Shooter.Common
+{
+    public enum DamageType
+    {
+        Bullet,
+        Explosion,
+        Fire
+    }
+}

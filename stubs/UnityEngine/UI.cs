@@ -1,0 +1,57 @@
+// Stand-in for the engine's UI: texts, images and buttons keep what is set on them; nothing is drawn.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public class UnityEvent
+    {
+        private readonly List<UnityAction> _listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call) => _listeners.Add(call);
+
+        public void Invoke()
+        {
+            foreach (UnityAction listener in _listeners.ToList())
+            {
+                listener();
+            }
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    using UnityEngine.Events;
+
+    public class Graphic : MonoBehaviour
+    {
+        public Color color { get; set; } = Color.white;
+    }
+
+    public class Text : Graphic
+    {
+        public string text { get; set; } = "";
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite { get; set; }
+        public float fillAmount { get; set; } = 1f;
+    }
+
+    public class Button : MonoBehaviour
+    {
+        public UnityEvent onClick { get; private set; } = new UnityEvent();
+        public bool interactable { get; set; } = true;
+
+        /// <summary>A copy gets its own event; listeners added by code stay with the original.</summary>
+        internal override void Copied()
+        {
+            base.Copied();
+            onClick = new UnityEvent();
+        }
+    }
+}
