@@ -27,8 +27,6 @@ namespace UnityEngine
 
         public static implicit operator bool(Object o) => !(o == null);
 
-        internal Object Copy() => (Object)MemberwiseClone();
-
         public static T Instantiate<T>(T original) where T : Object => (T)Host.Instantiate(original, null);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Host.Instantiate(original, parent);
@@ -157,11 +155,6 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
-
-        /// <summary>Called on a fresh copy made by Instantiate.</summary>
-        internal virtual void Copied()
-        {
-        }
     }
 
     public class Behaviour : Component
@@ -171,16 +164,12 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
+        [NonSerialized]
         internal bool _awoken;
+        [NonSerialized]
         internal bool _started;
+        [NonSerialized]
         internal List<(string name, IEnumerator routine, int frame)> _coroutines;
-
-        internal override void Copied()
-        {
-            _awoken = false;
-            _started = false;
-            _coroutines = null;
-        }
 
         /// <summary>Runs the named method's iterator to its first yield, then one step a frame.</summary>
         public Coroutine StartCoroutine(string methodName)

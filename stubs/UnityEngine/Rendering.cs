@@ -69,6 +69,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material _material;
+        [NonSerialized]
         private bool _own;
 
         /// <summary>This renderer's own copy of its material, made on first use.</summary>
@@ -88,11 +89,6 @@ namespace UnityEngine
                 _material = value;
                 _own = true;
             }
-        }
-
-        internal override void Copied()
-        {
-            _own = false;
         }
     }
 

@@ -44,14 +44,8 @@ namespace UnityEngine.UI
 
     public class Button : MonoBehaviour
     {
-        public UnityEvent onClick { get; private set; } = new UnityEvent();
+        /// <summary>A copy made by Instantiate gets its own, without the listeners added by code.</summary>
+        public UnityEvent onClick { get; } = new UnityEvent();
         public bool interactable { get; set; } = true;
-
-        /// <summary>A copy gets its own event; listeners added by code stay with the original.</summary>
-        internal override void Copied()
-        {
-            base.Copied();
-            onClick = new UnityEvent();
-        }
     }
 }

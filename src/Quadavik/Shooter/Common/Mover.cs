@@ -209,6 +209,7 @@ namespace Quadavik.Shooter.Common
 
             if (_life <= 0)
             {
+                _dead = true;
                 if(OnKill != null)
                 {
                     OnKill();
