@@ -294,40 +294,37 @@ namespace UnityEngine
             float far = float.MaxValue;
             normal = Vector3.zero;
             distance = 0f;
-            float[] o = { ray.origin.x, ray.origin.y, ray.origin.z };
-            float[] d = { ray.direction.x, ray.direction.y, ray.direction.z };
-            float[] lo = { min.x, min.y, min.z };
-            float[] hi = { max.x, max.y, max.z };
-            for (int i = 0; i < 3; i++)
+            if (!Slab(ray.origin.x, ray.direction.x, min.x, max.x, Vector3.right, ref near, ref far, ref normal)
+                || !Slab(ray.origin.y, ray.direction.y, min.y, max.y, Vector3.up, ref near, ref far, ref normal)
+                || !Slab(ray.origin.z, ray.direction.z, min.z, max.z, Vector3.forward, ref near, ref far, ref normal))
             {
-                if (MathF.Abs(d[i]) < 1e-12f)
-                {
-                    if (o[i] < lo[i] || o[i] > hi[i])
-                    {
-                        return false;
-                    }
-                    continue;
-                }
-                float t1 = (lo[i] - o[i]) / d[i];
-                float t2 = (hi[i] - o[i]) / d[i];
-                float sign = -1f;
-                if (t1 > t2)
-                {
-                    (t1, t2) = (t2, t1);
-                    sign = 1f;
-                }
-                if (t1 > near)
-                {
-                    near = t1;
-                    normal = Vector3.zero;
-                    if (i == 0) normal.x = sign;
-                    if (i == 1) normal.y = sign;
-                    if (i == 2) normal.z = sign;
-                }
-                far = MathF.Min(far, t2);
+                return false;
             }
             distance = near;
             return near <= far && far >= 0f;
+        }
+
+        private static bool Slab(float origin, float direction, float lo, float hi, Vector3 axis, ref float near, ref float far, ref Vector3 normal)
+        {
+            if (MathF.Abs(direction) < 1e-12f)
+            {
+                return origin >= lo && origin <= hi;
+            }
+            float t1 = (lo - origin) / direction;
+            float t2 = (hi - origin) / direction;
+            Vector3 face = -axis;
+            if (t1 > t2)
+            {
+                (t1, t2) = (t2, t1);
+                face = axis;
+            }
+            if (t1 > near)
+            {
+                near = t1;
+                normal = face;
+            }
+            far = MathF.Min(far, t2);
+            return true;
         }
     }
 

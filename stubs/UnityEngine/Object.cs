@@ -67,6 +67,7 @@ namespace UnityEngine
             transform = new Transform { gameObject = this };
             _components.Add(transform);
             Host._objects.Add(this);
+            Host._version++;
         }
 
         public Transform transform { get; }
@@ -81,6 +82,7 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             _active = value;
+            Host._version++;
             if (value)
             {
                 Host.AwakeAll(this);
@@ -101,6 +103,7 @@ namespace UnityEngine
             var component = (Component)Activator.CreateInstance(type);
             component.gameObject = this;
             _components.Add(component);
+            Host._version++;
             if (component is MonoBehaviour behaviour)
             {
                 Host.Awake(behaviour);
@@ -252,6 +255,7 @@ namespace UnityEngine
             _parent?._children.Remove(this);
             _parent = value;
             _parent?._children.Add(this);
+            Host._version++;
             Changed();
             if (worldPositionStays)
             {

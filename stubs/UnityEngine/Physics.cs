@@ -98,12 +98,39 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
+        private Bounds _local;
+        private SN.Matrix4x4 _matrix;
+        private SN.Matrix4x4 _inverse;
+        private Bounds _bounds;
+
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
         private Bounds Local => new Bounds { min = center - size * 0.5f, max = center + size * 0.5f };
 
-        public override Bounds bounds => Bounds.Around(Local.Corners(), transform.localToWorld);
+        /// <summary>World bounds and the inverse transform, kept until the box or its transform changes.</summary>
+        private void Refresh()
+        {
+            SN.Matrix4x4 matrix = transform.localToWorld;
+            Bounds local = Local;
+            if (matrix == _matrix && local.min == _local.min && local.max == _local.max && _bounds.max != _bounds.min)
+            {
+                return;
+            }
+            _local = local;
+            _matrix = matrix;
+            SN.Matrix4x4.Invert(matrix, out _inverse);
+            _bounds = Bounds.Around(local.Corners(), matrix);
+        }
+
+        public override Bounds bounds
+        {
+            get
+            {
+                Refresh();
+                return _bounds;
+            }
+        }
 
         public override Vector3 ClosestPoint(Vector3 position)
         {
@@ -116,14 +143,17 @@ namespace UnityEngine
         internal override bool Raycast(Ray ray, out RaycastHit hit)
         {
             hit = default;
-            SN.Matrix4x4.Invert(transform.localToWorld, out SN.Matrix4x4 inverse);
+            if (!bounds.IntersectRay(ray, out _, out _))
+            {
+                return false;
+            }
             // The local direction keeps its length, so distances along it stay world distances.
             var local = new Ray
             {
-                origin = Vector3.From(SN.Vector3.Transform(ray.origin.N, inverse)),
-                direction = Vector3.From(SN.Vector3.TransformNormal(ray.direction.N, inverse))
+                origin = Vector3.From(SN.Vector3.Transform(ray.origin.N, _inverse)),
+                direction = Vector3.From(SN.Vector3.TransformNormal(ray.direction.N, _inverse))
             };
-            Bounds b = Local;
+            Bounds b = _local;
             if (b.Contains(local.origin) || !b.IntersectRay(local, out float distance, out Vector3 normal))
             {
                 return false;
@@ -246,7 +276,7 @@ namespace UnityEngine
         /// <summary>The nearest hit on an enabled collider of an active object whose layer is in the mask.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = ~0)
         {
-            return Raycast(ray, out hitInfo, maxDistance, layerMask, Colliders());
+            return Raycast(ray, out hitInfo, maxDistance, layerMask, Host.Live<Collider>().Where(c => c.enabled));
         }
 
         private static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, IEnumerable<Collider> colliders)
