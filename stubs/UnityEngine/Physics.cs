@@ -1,6 +1,6 @@
 // Stand-in for the engine's physics: gravity on rigidbodies, raycasts against boxes and meshes,
-// bodies kept on mesh ground, and touch messages between overlapping colliders. No rotation
-// integration and no push-apart.
+// bodies kept on mesh ground with friction, and touch messages between overlapping colliders. No
+// rotation integration and no push-apart.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -269,6 +269,7 @@ namespace UnityEngine
     {
         private static readonly Vector3 _gravity = new Vector3(0f, -9.81f, 0f);
         private const float ContactOffset = 0.01f;
+        private const float Friction = 0.6f;
         private static HashSet<(Collider, Collider)> _touches = new HashSet<(Collider, Collider)>();
 
         private static List<Collider> Colliders() => Host.Live<Collider>().Where(c => c.enabled).ToList();
@@ -320,10 +321,15 @@ namespace UnityEngine
                 var down = new Ray(new Vector3(b.center.x, b.max.y + 1f, b.center.z), Vector3.down);
                 if (Raycast(down, out RaycastHit ground, Mathf.Infinity, ~0, meshes) && ground.point.y >= b.min.y - ContactOffset)
                 {
+                    // Sliding on the ground loses speed to the engine's default friction.
+                    Vector3 v = body.velocity;
+                    Vector3 slide = new Vector3(v.x, 0f, v.z);
+                    slide = Vector3.ClampMagnitude(slide, Mathf.Max(0f, slide.magnitude - Friction * -_gravity.y * dt));
+                    body.velocity = new Vector3(slide.x, v.y, slide.z);
                     if (ground.point.y > b.min.y)
                     {
                         body.transform.position += Vector3.up * (ground.point.y - b.min.y);
-                        Vector3 v = body.velocity;
+                        v = body.velocity;
                         if (v.y < 0f)
                         {
                             v.y *= -(own.material == null ? 0f : own.material.bounciness);
