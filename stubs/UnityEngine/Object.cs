@@ -268,10 +268,6 @@ namespace UnityEngine
 
         public Transform root => _parent == null ? this : _parent.root;
 
-        public int childCount => _children.Count;
-
-        public Transform GetChild(int index) => _children[index];
-
         public Transform Find(string n) => _children.FirstOrDefault(c => c.name == n);
 
         public Vector3 localPosition

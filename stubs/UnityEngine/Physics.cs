@@ -43,10 +43,7 @@ namespace UnityEngine
 
     public enum PhysicMaterialCombine
     {
-        Average,
-        Minimum,
-        Multiply,
-        Maximum
+        Multiply
     }
 
     public class PhysicMaterial : Object

@@ -20,7 +20,6 @@ namespace UnityEngine
         }
 
         public void SetColor(string name, Color value) => _values[name] = value;
-        public Color GetColor(string name) => _values.TryGetValue(name, out object v) ? (Color)v : default;
         public void SetFloat(string name, float value) => _values[name] = value;
         public float GetFloat(string name) => _values.TryGetValue(name, out object v) ? (float)v : 0f;
         public void SetTexture(string name, Texture value) => _values[name] = value;
@@ -118,8 +117,7 @@ namespace UnityEngine
     {
         private const float ScreenWidth = 1280f;
         private const float ScreenHeight = 720f;
-
-        public float fieldOfView { get; set; } = 60f;
+        private const float FieldOfView = 60f;
 
         /// <summary>The enabled camera tagged MainCamera.</summary>
         public static Camera main => Host.Live<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
@@ -127,7 +125,7 @@ namespace UnityEngine
         /// <summary>A perspective ray from the camera through a pixel of the 1280 x 720 screen.</summary>
         public Ray ScreenPointToRay(Vector3 position)
         {
-            float tan = MathF.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float tan = MathF.Tan(FieldOfView * 0.5f * Mathf.Deg2Rad);
             float x = (position.x / ScreenWidth * 2f - 1f) * tan * ScreenWidth / ScreenHeight;
             float y = (position.y / ScreenHeight * 2f - 1f) * tan;
             return new Ray(transform.position, transform.rotation * new Vector3(x, y, 1f));
