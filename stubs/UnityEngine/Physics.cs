@@ -303,7 +303,7 @@ namespace UnityEngine
             List<Collider> meshes = colliders.Where(c => c is MeshCollider).ToList();
             var touches = new Dictionary<(Collider, Collider), ContactPoint>();
 
-            foreach (Rigidbody body in Host.Live<Rigidbody>().Where(b => !b.isKinematic).ToList())
+            foreach (Rigidbody body in Host.Live<Rigidbody>().Where(b => !b.isKinematic))
             {
                 body.velocity += _gravity * dt;
                 body.transform.position += body.velocity * dt;
