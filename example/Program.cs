@@ -71,16 +71,22 @@ public static class Program
             }
             else if (pair[0] == "click")
             {
-                Button button = Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == pair[1]);
-                if (button != null && button.interactable)
-                {
-                    button.onClick.Invoke();
-                }
+                Click(pair[1]);
             }
             else
             {
                 Host.axes[pair[0].Replace('_', ' ')] = Number(pair[1]);
             }
+        }
+    }
+
+    /// <summary>Clicks the active button of that name, when it can be clicked.</summary>
+    public static void Click(string name)
+    {
+        Button button = Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == name);
+        if (button != null && button.interactable)
+        {
+            button.onClick.Invoke();
         }
     }
 
@@ -106,7 +112,8 @@ public static class Program
             "buttons=" + string.Join(";", Object.FindObjectsOfType<Button>().Select(b => b.name)));
     }
 
-    private static string Label(string name) => Object.FindObjectsOfType<Text>().FirstOrDefault(t => t.name == name)?.text ?? "";
+    /// <summary>The text of the HUD's Text object of that name, empty where there is none.</summary>
+    public static string Label(string name) => Object.FindObjectsOfType<Text>().FirstOrDefault(t => t.name == name)?.text ?? "";
 
     private static string Position(Component c)
     {

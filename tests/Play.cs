@@ -4,7 +4,6 @@ using Quadavik.Shooter.Enemy;
 using Quadavik.Shooter.Player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 // The stand-in's state (scene, time, input) is static.
@@ -54,11 +53,11 @@ public static class Play
         }
     }
 
-    public static string Text(string name) => Object.FindObjectsOfType<Text>().First(t => t.name == name).text;
+    public static string Text(string name) => Program.Label(name);
 
     public static float Health() => float.Parse(Text("Health"));
 
-    public static void Click(string button) => Object.FindObjectsOfType<Button>().First(b => b.name == button).onClick.Invoke();
+    public static void Click(string button) => Program.Click(button);
 
     public static float Life(Mover mover) => (float)Scenes.FieldOf(mover, "_life").GetValue(mover);
 

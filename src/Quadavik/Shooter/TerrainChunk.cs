@@ -88,7 +88,6 @@ namespace Quadavik.Shooter {
       int side = Resolution + 1;
       Vector3[] vertices = new Vector3[side*side];
       Color[] colors = new Color[side*side];
-      int[] triangles = new int[Resolution*Resolution*6];
       Vector3 size = new Vector3(10, 0, 10*_zConst);
 
       for(int z = 0; z < side; z++) {
@@ -101,21 +100,23 @@ namespace Quadavik.Shooter {
         }
       }
 
-      int t = 0;
-      for(int z = 0; z < Resolution; z++) {
-        for(int x = 0; x < Resolution; x++) {
-          int a = z*side + x;
-          int[] quad = { a, a + side, a + 1, a + side, a + side + 1, a + 1 };
-          quad.CopyTo(triangles, t);
-          t += 6;
-        }
-      }
-
       if(_mesh == null) {
         _mesh = new Mesh();
+        _mesh.vertices = vertices;
+        // The grid's triangles never change, only its heights and colours.
+        int[] triangles = new int[Resolution*Resolution*6];
+        int t = 0;
+        for(int z = 0; z < Resolution; z++) {
+          for(int x = 0; x < Resolution; x++) {
+            int a = z*side + x;
+            int[] quad = { a, a + side, a + 1, a + side, a + side + 1, a + 1 };
+            quad.CopyTo(triangles, t);
+            t += 6;
+          }
+        }
+        _mesh.triangles = triangles;
       }
       _mesh.vertices = vertices;
-      _mesh.triangles = triangles;
       _mesh.colors = colors;
       GetComponent<MeshFilter>().mesh = _mesh;
       GetComponent<MeshCollider>().sharedMesh = _mesh;
