@@ -39,10 +39,15 @@ public static class Program
             {
                 continue;
             }
-            Hold(tokens.Skip(1));
-            for (int i = int.Parse(tokens[0]); i > 0 && !Host.quit; i--)
+            // A click lands once the line's first frame has started the scene's behaviours.
+            List<string> clicks = Hold(tokens.Skip(1));
+            for (int i = 0; i < int.Parse(tokens[0]) && !Host.quit; i++)
             {
                 Host.Frame();
+                if (i == 0)
+                {
+                    clicks.ForEach(Click);
+                }
             }
             Console.WriteLine(Status());
         }
@@ -53,8 +58,9 @@ public static class Program
         }
     }
 
-    private static void Hold(IEnumerable<string> tokens)
+    private static List<string> Hold(IEnumerable<string> tokens)
     {
+        var clicks = new List<string>();
         Host.axes.Clear();
         Host.held.Clear();
         foreach (string token in tokens)
@@ -71,13 +77,14 @@ public static class Program
             }
             else if (pair[0] == "click")
             {
-                Click(pair[1]);
+                clicks.Add(pair[1]);
             }
             else
             {
                 Host.axes[pair[0].Replace('_', ' ')] = Number(pair[1]);
             }
         }
+        return clicks;
     }
 
     /// <summary>Clicks the active button of that name, when it can be clicked.</summary>
