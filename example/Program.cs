@@ -1,7 +1,8 @@
 // The start: runs the game from Title on input lines read from standard input, one status line
 // after each. A line is "<frames> [token ...]": Horizontal=v, Vertical=v, Mouse_ScrollWheel=v,
 // Right_Analog_X=v, Right_Analog_Y=v (an underscore stands for a space), Fire1, Fire2, Fire3,
-// a key such as Escape, Mouse0, mouse=x,y, click=<button name>. --wav FILE writes the sound.
+// a key such as Escape, Mouse0, mouse=x,y, click=<button name>. --wav FILE writes the sound;
+// --quality N sets the quality level (default 5).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,6 +26,12 @@ public static class Program
         if (wav >= 0)
         {
             Host.OnAudio = samples.AddRange;
+        }
+
+        int quality = Array.IndexOf(args, "--quality");
+        if (quality >= 0)
+        {
+            Host.qualityLevel = int.Parse(args[quality + 1]);
         }
 
         Scenes.Setup();

@@ -19,7 +19,7 @@ public class ProgressBarScript : MonoBehaviour
     {
         GameObject part = GameObject.CreatePrimitive(PrimitiveType.Quad);
         part.name = partName;
-        Destroy(part.GetComponent<Collider>());
+        DestroyImmediate(part.GetComponent<Collider>());
         part.transform.parent = transform;
         part.transform.localPosition = Vector3.zero;
         part.transform.localRotation = Quaternion.identity;

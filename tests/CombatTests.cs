@@ -19,15 +19,21 @@ public class CombatTests
     }
 
     [Fact]
-    public void ShotgunSendsTenBulletsAShot()
+    public void OneShotgunShotSendsTenPelletsThatKillABeholderAFewUnitsAway()
     {
-        Play.Main();
+        PlayerController player = Play.Main();
         Play.NextWeapon(1);
         Assert.Equal("Shotgun", Play.Text("WeaponName"));
+        Mover beholder = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Beholder")).GetComponent<Mover>();
+        beholder.transform.position = player.transform.position + new Vector3(5f, 1f, 0f);
+        Play.Stick(beholder.transform.position - player.transform.position);
 
         Play.Frames(1, "Fire1");
-
+        Play.Frames(1);
         Assert.Equal(10, Object.FindObjectsOfType<BulletBehaviour>().Length);
+        Play.Frames(10);
+
+        Assert.True(beholder.IsDead());
         Assert.Equal("99", Play.Text("Ammo"));
     }
 

@@ -73,6 +73,30 @@ public class GameTests
     }
 
     [Fact]
+    public void WavesKeepComingAfterARespawnWhileEnemiesWereAlive()
+    {
+        PlayerController player = Play.Main();
+        Play.FirstEnemy();
+        player.Damage(150f, Vector3.forward, 0f);
+        Play.Frames(1);
+        Play.Click("Respawn");
+
+        for (int wave = 0; wave < 3; wave++)
+        {
+            foreach (Mover enemy in Play.Enemies())
+            {
+                enemy.Damage(500f, Vector3.forward, 0f, DamageType.Explosion);
+            }
+            Play.Frames(1);
+            for (int i = 0; i < 600 && Play.Enemies().All(e => e.IsDead()); i++)
+            {
+                Host.Frame();
+            }
+            Assert.Contains(Play.Enemies(), e => !e.IsDead());
+        }
+    }
+
+    [Fact]
     public void ABeholderNearThePlayerSwellsAndExplodesHurtingIt()
     {
         PlayerController player = Play.Main();
@@ -130,11 +154,14 @@ public class GameTests
         Transform gun = player.transform.Find("Gun");
 
         player.Damage(150f, Vector3.forward, 0f);
-        Play.Frames(1);
-        float dropped = gun.position.y;
-        Play.Frames(30);
+        // Thrown forward at 10 units a second, it slides to rest on the ground.
+        Play.Frames(180);
         Assert.Null(gun.parent);
-        Assert.True(gun.position.y < dropped - 0.5f);
+        Vector3 resting = gun.position;
+        Play.Frames(30);
+        Assert.True(Vector3.Distance(resting, gun.position) < 0.01f);
+        Assert.InRange(resting.y - Play.Ground(resting), 0f, 1f);
+        Assert.InRange(Vector3.Distance(resting, player.transform.position), 0f, 25f);
         Assert.Equal("0", Play.Text("Health"));
 
         Play.Click("Respawn");

@@ -258,7 +258,6 @@ namespace UnityEngine
         public Vector3 max;
 
         public Vector3 center => (min + max) * 0.5f;
-        public Vector3 extents => (max - min) * 0.5f;
 
         internal static Bounds Around(Vector3[] points, SN.Matrix4x4 matrix)
         {

@@ -65,8 +65,8 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        /// <summary>The highest of the engine's six default levels, which a desktop build starts at.</summary>
-        public static int GetQualityLevel() => 5;
+        /// <summary>The level the host sets from the player's settings.</summary>
+        public static int GetQualityLevel() => Host.qualityLevel;
     }
 
     public static class Cursor

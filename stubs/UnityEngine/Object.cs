@@ -34,6 +34,8 @@ namespace UnityEngine
         /// <summary>Takes effect at the end of the frame.</summary>
         public static void Destroy(Object obj) => Host.Destroy(obj);
 
+        public static void DestroyImmediate(Object obj) => Host.DestroyNow(obj);
+
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? ((Component)target).gameObject;

@@ -268,6 +268,7 @@ namespace UnityEngine
         private const float ContactOffset = 0.01f;
         private const float Friction = 0.6f;
         private static HashSet<(Collider, Collider)> _touches = new HashSet<(Collider, Collider)>();
+        private static readonly HashSet<(int, int)> _ignored = new HashSet<(int, int)>();
 
         private static List<Collider> Colliders() => Host.Live<Collider>().Where(c => c.enabled).ToList();
 
@@ -292,9 +293,25 @@ namespace UnityEngine
             return found;
         }
 
+        /// <summary>Keeps colliders of the two layers from touching, as the project settings do; raycasts still see them.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore)
+            {
+                _ignored.Add((layer1, layer2));
+                _ignored.Add((layer2, layer1));
+            }
+            else
+            {
+                _ignored.Remove((layer1, layer2));
+                _ignored.Remove((layer2, layer1));
+            }
+        }
+
         internal static void Reset()
         {
             _touches.Clear();
+            _ignored.Clear();
         }
 
         internal static void Step(float dt)
@@ -344,7 +361,7 @@ namespace UnityEngine
             {
                 for (int j = i + 1; j < others.Count; j++)
                 {
-                    if ((bodies[i] || bodies[j]) && others[i].gameObject != others[j].gameObject && bounds[i].Intersects(bounds[j]))
+                    if ((bodies[i] || bodies[j]) && others[i].gameObject != others[j].gameObject && !_ignored.Contains((others[i].gameObject.layer, others[j].gameObject.layer)) && bounds[i].Intersects(bounds[j]))
                     {
                         Vector3 normal = (bounds[i].center - bounds[j].center).normalized;
                         touches[(others[i], others[j])] = new ContactPoint { point = (bounds[i].center + bounds[j].center) * 0.5f, normal = normal };

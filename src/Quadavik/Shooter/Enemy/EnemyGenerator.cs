@@ -59,9 +59,11 @@ namespace Quadavik.Shooter.Enemy
             if (_elapsed >= _rate * _spawnCount)
             {
                 // A new wave is spawned only once every enemy is dead, so the timer can run past
-                // its total while enemies are still alive.
-                if (_liveEnemies == 0)
+                // its total while enemies are still alive. Reset zeroes the count while enemies
+                // live, so their deaths can take it below zero; the new wave is counted from zero.
+                if (_liveEnemies <= 0)
                 {
+                    _liveEnemies = 0;
                     // The step is 1/sqrt(spawnCount), so growth slows as waves get bigger: 1 goes
                     // to 2, 2 goes to about 2.71, 4 goes to 4.5.
                     float sqrInv = Mathf.Pow(1 / _spawnCount, 0.5f);
