@@ -50,6 +50,23 @@ public class TerrainTests
     }
 
     [Fact]
+    public void NeighbouringChunksAtDifferentDistancesFromTheOriginHaveTheSameHeightsAlongTheirSharedEdge()
+    {
+        Play.Load("Main");
+        Play.Frames(2);
+        // Cells (-2, 0, 1) and (-3, 0, 1) are 2.2 and 3.2 cells out; they share the edge x = -25.
+        Vector3[] near = WorldVertices("Chunk_-2_1").Where(v => Mathf.Abs(v.x + 25f) < 0.01f).ToArray();
+        Vector3[] far = WorldVertices("Chunk_-3_1");
+
+        Assert.Equal(11, near.Length);
+        foreach (Vector3 vertex in near)
+        {
+            Vector3 other = far.Single(v => new Vector3(v.x - vertex.x, 0f, v.z - vertex.z).magnitude < 0.01f);
+            Assert.Equal(vertex.y, other.y, 3);
+        }
+    }
+
+    [Fact]
     public void AMoverOnAToxicPatchLosesLifeAndOneOnPlainGroundDoesNot()
     {
         PlayerController player = Play.Main();
@@ -61,6 +78,12 @@ public class TerrainTests
 
         Assert.True(Play.Health() < 95f);
         Assert.True(player.GetComponent<ParticleSystem>().isPlaying);
+    }
+
+    private static Vector3[] WorldVertices(string chunk)
+    {
+        Transform transform = Object.FindObjectsOfType<TerrainChunk>().Single(c => c.name == chunk).transform;
+        return transform.GetComponent<MeshFilter>().mesh.vertices.Select(v => transform.TransformPoint(v)).ToArray();
     }
 
     /// <summary>A vertex whose neighbours within 2.5 units are all toxic: green with no blue.</summary>

@@ -3,9 +3,10 @@ using UnityEngine;
 
 namespace Quadavik.Shooter {
   /// <summary>
-  /// One grid cell of ground. Heights come from layered Perlin noise sampled at world coordinates,
-  /// so neighbouring chunks meet without seams wherever they are moved; toxic patches are green
-  /// with no blue in the vertex colours, and holes sink craters into the ground.
+  /// One grid cell of ground. Heights come from layered Perlin noise whose samples and layer count
+  /// depend on the world point alone, so neighbouring chunks meet without seams wherever they are
+  /// moved; toxic patches are green with no blue in the vertex colours, and holes sink craters into
+  /// the ground.
   /// </summary>
   public class TerrainChunk : MonoBehaviour {
     /// <summary>
@@ -14,9 +15,9 @@ namespace Quadavik.Shooter {
     private const int Resolution = 10;
 
     /// <summary>
-    /// Layers beyond this are finer than the vertex spacing.
+    /// Layers beyond this are finer than a few vertex spacings.
     /// </summary>
-    private const int MaxIterations = 6;
+    private const int MaxIterations = 4;
 
     [SerializeField]
     private float _baseHeight = 4f;
@@ -41,8 +42,6 @@ namespace Quadavik.Shooter {
 
     private float _zConst = Mathf.Sin(Mathf.PI/3);
 
-    private int _iterations = 1;
-
     private List<Vector3> _holes = new List<Vector3>();
 
     private Mesh _mesh;
@@ -52,10 +51,10 @@ namespace Quadavik.Shooter {
     public System.Action OnBuild;
 
     /// <summary>
-    /// Takes the cell's distance from the origin: one noise layer there, one more per cell out.
+    /// Takes the cell's distance from the origin, which GetHeight measures for each vertex instead,
+    /// so that both chunks of an edge agree.
     /// </summary>
     public void SetIterations(float iterations) {
-      _iterations = Mathf.Clamp((int)iterations + 1, 1, MaxIterations);
     }
 
     public void ClearHoles() {
@@ -127,15 +126,17 @@ namespace Quadavik.Shooter {
     }
 
     /// <summary>
-    /// Each layer has twice the frequency and half the amplitude of the one before; each hole
-    /// within its radius sinks the ground, deepest at its centre.
+    /// Each layer has twice the frequency and half the amplitude of the one before; the point's
+    /// distance from the origin in cells gives one layer there, one more per cell out, the last
+    /// weighted by its fraction. Each hole within its radius sinks the ground, deepest at its centre.
     /// </summary>
     private float GetHeight(Vector3 world) {
       float height = _baseHeight;
       float amplitude = _amplitude;
       float frequency = _frequency;
-      for(int i = 0; i < _iterations; i++) {
-        height += (Mathf.PerlinNoise(world.x*frequency, world.z*frequency) - 0.5f)*amplitude;
+      float iterations = new Vector2(world.x/10, world.z/(10*_zConst)).magnitude + 1;
+      for(int i = 0; i < MaxIterations; i++) {
+        height += (Mathf.PerlinNoise(world.x*frequency, world.z*frequency) - 0.5f)*amplitude*Mathf.Clamp01(iterations - i);
         amplitude *= 0.5f;
         frequency *= 2;
       }
