@@ -16,7 +16,7 @@ public class GameTests
     {
         Play.Load("Title");
         Play.Frames(10);
-        Image overlay = Object.FindObjectsOfType<Image>().First(i => i.name == "Overlay");
+        Image overlay = Play.Image("Overlay");
 
         Play.Click("Start");
         Play.Frames(30);

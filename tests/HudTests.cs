@@ -31,11 +31,11 @@ public class HudTests
 
         Assert.Equal("2", Play.Text("Score"));
         Assert.Equal("63", Play.Text("Health"));
-        Assert.Equal(0.65f, Image("HealthBar").fillAmount, 3);
+        Assert.Equal(0.65f, Play.Image("HealthBar").fillAmount, 3);
         Assert.Equal("1", Play.Text("Wave"));
         // Three seconds for a wave of one, half a second gone: the seconds, then hundredths.
         Assert.Equal("02:50", Play.Text("Time"));
-        Assert.Equal(2.5f / 3f, Image("TimeFill").fillAmount, 2);
+        Assert.Equal(2.5f / 3f, Play.Image("TimeFill").fillAmount, 2);
 
         Play.NextWeapon(3);
         WeaponSelector selector = UnityEngine.Object.FindObjectOfType<WeaponSelector>();
@@ -66,6 +66,4 @@ public class HudTests
         string[] lines = log.ToString().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("analytics:")).ToArray();
         Assert.Equal(new[] { "analytics: screen Title", "analytics: event Navigation/Click/Start/0", "analytics: screen Main", "analytics: event Main/Quality/Level/5" }, lines.Take(4));
     }
-
-    private static Image Image(string name) => UnityEngine.Object.FindObjectsOfType<Image>().First(i => i.name == name);
 }

@@ -4,6 +4,7 @@ using Quadavik.Shooter.Enemy;
 using Quadavik.Shooter.Player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 // The stand-in's state (scene, time, input) is static.
@@ -54,6 +55,8 @@ public static class Play
     }
 
     public static string Text(string name) => Program.Label(name);
+
+    public static Image Image(string name) => Object.FindObjectsOfType<Image>().First(i => i.name == name);
 
     public static float Health() => float.Parse(Text("Health"));
 

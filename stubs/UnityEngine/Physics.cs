@@ -361,7 +361,7 @@ namespace UnityEngine
             {
                 for (int j = i + 1; j < others.Count; j++)
                 {
-                    if ((bodies[i] || bodies[j]) && others[i].gameObject != others[j].gameObject && !_ignored.Contains((others[i].gameObject.layer, others[j].gameObject.layer)) && bounds[i].Intersects(bounds[j]))
+                    if ((bodies[i] || bodies[j]) && others[i].gameObject != others[j].gameObject && bounds[i].Intersects(bounds[j]) && !_ignored.Contains((others[i].gameObject.layer, others[j].gameObject.layer)))
                     {
                         Vector3 normal = (bounds[i].center - bounds[j].center).normalized;
                         touches[(others[i], others[j])] = new ContactPoint { point = (bounds[i].center + bounds[j].center) * 0.5f, normal = normal };

@@ -135,7 +135,7 @@ namespace Quadavik.Shooter {
       float amplitude = _amplitude;
       float frequency = _frequency;
       float iterations = new Vector2(world.x/10, world.z/(10*_zConst)).magnitude + 1;
-      for(int i = 0; i < MaxIterations; i++) {
+      for(int i = 0; i < MaxIterations && i < iterations; i++) {
         height += (Mathf.PerlinNoise(world.x*frequency, world.z*frequency) - 0.5f)*amplitude*Mathf.Clamp01(iterations - i);
         amplitude *= 0.5f;
         frequency *= 2;
