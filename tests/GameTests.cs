@@ -155,7 +155,7 @@ public class GameTests
 
         player.Damage(150f, Vector3.forward, 0f);
         // Thrown forward at 10 units a second, it slides to rest on the ground.
-        Play.Frames(180);
+        Play.Frames(240);
         Assert.Null(gun.parent);
         Vector3 resting = gun.position;
         Play.Frames(30);

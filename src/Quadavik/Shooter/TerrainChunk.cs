@@ -22,11 +22,15 @@ namespace Quadavik.Shooter {
     [SerializeField]
     private float _baseHeight = 4f;
 
+    /// <summary>
+    /// Broad, low hills: with every layer their slope stays under about one in six, where the
+    /// tilted rays of Mover's ground check still meet the ground within its 1.25 units.
+    /// </summary>
     [SerializeField]
-    private float _amplitude = 6f;
+    private float _amplitude = 3f;
 
     [SerializeField]
-    private float _frequency = 0.03f;
+    private float _frequency = 0.01f;
 
     [SerializeField]
     private float _toxicFrequency = 0.02f;
