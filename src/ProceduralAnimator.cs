@@ -106,7 +106,7 @@ public class ProceduralAnimator : MonoBehaviour
         _types = new Dictionary<GameObject, Types>();
         // The types array is read by the same index as _all, so the order of the two arrays must
         // match.
-        _all = new GameObject[] { _leftFoot, _leftKnee, _leftHand, _leftElbow, _rightFoot, _rightKnee, _rightHand, _rightElbow, _hips, _chest };
+        _all = new GameObject[] { _leftFoot, _leftKnee, _leftHand, _leftElbow, _rightFoot, _rightKnee, _rightHand, _rightElbow, _hips, _chest, _leftToe, _rightToe };
         Types[] types = new Types[] { Types.Target | Types.Lower | Types.Left, Types.Pole | Types.Lower | Types.Left, Types.Target | Types.Upper | Types.Left, Types.Pole | Types.Upper | Types.Left, Types.Target | Types.Lower | Types.Right, Types.Pole | Types.Lower | Types.Right, Types.Target | Types.Upper | Types.Right, Types.Pole | Types.Upper | Types.Right, Types.Lower | Types.Center, Types.Upper | Types.Center, Types.Lower | Types.Left | Types.Toe, Types.Lower | Types.Right | Types.Toe };
         for (int i = 0; i < _all.Length; i++)
         {

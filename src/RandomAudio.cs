@@ -18,7 +18,7 @@ public class RandomAudio : MonoBehaviour
     private void Start()
     {
         _audioSource = GetComponent<AudioSource>();
-        if (_clips != null)
+        if (_clips != null && _clips.Length > 0)
         {
             // The int overload of Random.Range excludes its maximum, so the index stays within the
             // array.

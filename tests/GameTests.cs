@@ -4,6 +4,8 @@ using Quadavik.Shooter.Common;
 using Quadavik.Shooter.Enemy;
 using Quadavik.Shooter.Game;
 using Quadavik.Shooter.Player;
+using Quadavik.Shooter.Sound;
+using Quadavik.Shooter.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -26,6 +28,11 @@ public class GameTests
         Assert.Equal("Main", SceneManager.GetActiveScene().name);
 
         Play.Load("Title");
+        Play.Frames(300);
+        TitleFade fade = Object.FindObjectOfType<TitleFade>();
+        var material = (Material)Scenes.FieldOf(fade, "_material").GetValue(fade);
+        // Black for 1.5 s, then up to 0.75 of the title's red by 4.5 s.
+        Assert.Equal(0.75f * 191f / 255f, material.GetColor("_Color").r, 3);
         Play.Click("Quit");
         Assert.True(Host.quit);
     }
@@ -51,6 +58,16 @@ public class GameTests
         float standing = player.transform.position.y;
         Play.Frames(10, "Fire3");
         Assert.True(player.transform.position.y > standing + 0.5f);
+
+        // A crate under a player in mid-air is no ground to jump from.
+        Play.Frames(60);
+        Vector3 air = player.transform.position + Vector3.up * 4f;
+        GameObject crate = new GameObject("Crate");
+        crate.AddComponent<BoxCollider>().size = new Vector3(6f, 0.2f, 6f);
+        crate.transform.position = air + Vector3.down * 1.2f;
+        player.transform.position = air;
+        Play.Frames(1, "Fire3");
+        Assert.True(player.GetComponent<Rigidbody>().velocity.y <= 0f);
     }
 
     [Fact]
@@ -70,6 +87,28 @@ public class GameTests
         Assert.Equal("1", Play.Text("Score"));
         Assert.Equal("2", Play.Text("Wave"));
         Assert.Equal(2, Play.Enemies().Length);
+    }
+
+    [Fact]
+    public void WhereNoGroundIsBelowItsSpotAnEnemyStillAppearsAroundThePlayer()
+    {
+        PlayerController player = Play.Main();
+        foreach (MeshCollider ground in Object.FindObjectsOfType<MeshCollider>())
+        {
+            ground.enabled = false;
+        }
+        Mover spawned = Play.FirstEnemy();
+        // A beholder over 50 units away is moved to a spot 25 units from the player.
+        GameObject beholder = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Beholder"));
+        beholder.transform.position = player.transform.position + new Vector3(60f, 0f, 0f);
+        Play.Frames(2);
+
+        foreach (Transform enemy in new[] { spawned.transform, beholder.transform })
+        {
+            Vector3 offset = enemy.position - player.transform.position;
+            offset.y = 0f;
+            Assert.InRange(offset.magnitude, 5f, 27f);
+        }
     }
 
     [Fact]
@@ -125,6 +164,9 @@ public class GameTests
         Assert.True(Play.Health() < 100f);
         Transform fill = player.transform.Find("Lifebar").Find("Fill");
         Assert.Equal(Play.Health() / 100f, fill.localScale.x, 2);
+        // Turning either way inclines its body.
+        ProceduralAnimator animator = giodai.transform.Find("Rig").GetComponent<ProceduralAnimator>();
+        Assert.False(float.IsNaN((float)Scenes.FieldOf(animator, "_incline").GetValue(animator)));
     }
 
     [Fact]
@@ -204,17 +246,34 @@ public class GameTests
     }
 
     [Fact]
-    public void SoundGeneratorPlaysAToneFallingFrom220To40HzEachSecond()
+    public void SoundGeneratorPlaysAToneFallingFrom220To40HzEachSecondWithAnEchoOfItsLastFiveBuffers()
     {
-        Play.Load("Main");
-        var left = new List<float>();
-        Host.OnAudio = data => left.AddRange(data.Where((_, i) => i % 2 == 0));
-
-        Play.Frames(120);
+        List<float[]> Buffers(float echo, int frames)
+        {
+            Play.Load("Main");
+            Scenes.Set(Object.FindObjectOfType<SoundGenerator>(), "_echo", echo);
+            var buffers = new List<float[]>();
+            Host.OnAudio = data => buffers.Add((float[])data.Clone());
+            Play.Frames(frames);
+            return buffers;
+        }
+        List<float[]> dry = Buffers(0f, 120);
+        var left = dry.SelectMany(data => data.Where((_, i) => i % 2 == 0)).ToList();
 
         // 48000 samples a second; a falling tone crosses zero far more often early in each second.
         int Crossings(double from, double to) => Enumerable.Range((int)(from * 48000), (int)((to - from) * 48000)).Count(i => left[i] * left[i + 1] < 0f);
         Assert.True(Crossings(0.0, 0.1) > 3 * Crossings(0.85, 0.95));
         Assert.True(Crossings(1.0, 1.1) > 3 * Crossings(1.85, 1.95));
+
+        // Each buffer adds the last five it played, at 5/5 down to 1/5 of the echo.
+        List<float[]> wet = Buffers(0.1f, 10);
+        for (int k = 5; k < wet.Count; k++)
+        {
+            for (int i = 0; i < 2048; i += 97)
+            {
+                float echo = Enumerable.Range(0, 5).Sum(j => wet[k - 1 - j][i] * 0.1f * (5 - j) / 5f);
+                Assert.Equal(dry[k][i] + echo, wet[k][i], 4);
+            }
+        }
     }
 }

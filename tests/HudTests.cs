@@ -25,7 +25,7 @@ public class HudTests
 
         Play.FirstEnemy();
         // The HUD reads the wave timer before the generator counts the frame.
-        Play.Frames(31);
+        Play.Frames(32);
         manager.AddScore(2);
         player.Damage(37f, Vector3.forward, 0f);
 
@@ -33,9 +33,9 @@ public class HudTests
         Assert.Equal("63", Play.Text("Health"));
         Assert.Equal(0.65f, Play.Image("HealthBar").fillAmount, 3);
         Assert.Equal("1", Play.Text("Wave"));
-        // Three seconds for a wave of one, half a second gone: the seconds, then hundredths.
-        Assert.Equal("02:50", Play.Text("Time"));
-        Assert.Equal(2.5f / 3f, Play.Image("TimeFill").fillAmount, 2);
+        // Three seconds for a wave of one, 31 frames gone: the seconds, then whole hundredths.
+        Assert.Equal("02:48", Play.Text("Time"));
+        Assert.Equal((3f - 31f / 60f) / 3f, Play.Image("TimeFill").fillAmount, 2);
 
         Play.NextWeapon(3);
         WeaponSelector selector = UnityEngine.Object.FindObjectOfType<WeaponSelector>();

@@ -20,6 +20,7 @@ namespace UnityEngine
         }
 
         public void SetColor(string name, Color value) => _values[name] = value;
+        public Color GetColor(string name) => _values.TryGetValue(name, out object v) ? (Color)v : default;
         public void SetFloat(string name, float value) => _values[name] = value;
         public float GetFloat(string name) => _values.TryGetValue(name, out object v) ? (float)v : 0f;
         public void SetTexture(string name, Texture value) => _values[name] = value;

@@ -20,7 +20,7 @@ namespace Quadavik.Shooter.Common
         private Vector3 _turnDamp;
         private LayerMask _hitLayer;
 
-        private int _lastHitFrame;
+        private static int _lastHitFrame;
 
         private void Start()
         {
@@ -263,8 +263,8 @@ namespace Quadavik.Shooter.Common
         {
             _weapon = weapon;
             var collider = gameObject.GetComponent<Collider>();
-            // float.MinValue is the most negative float, not the smallest positive one.
-            GetRigidbody().mass = float.MinValue;
+            // float.Epsilon is the smallest positive float.
+            GetRigidbody().mass = float.Epsilon;
             if (_weapon.DoesUseGravity())
             {
                 // A gravity bullet lives for 2 seconds and then explodes through OnEndLife.

@@ -108,9 +108,7 @@ namespace Quadavik.Shooter.Common
             {
                 Vector3 direction = Vector3.down + UnityEngine.Random.rotation * Vector3.down * 0.75f;
 
-                // The layer mask is passed where Raycast expects maxDistance, so this ray is not
-                // filtered by layer.
-                if (Physics.Raycast(new Ray(transform.position, direction), out hit, _terrainMask))
+                if (Physics.Raycast(new Ray(transform.position, direction), out hit, Mathf.Infinity, _terrainMask))
                 {
                     MeshCollider other = hit.collider as MeshCollider;
 

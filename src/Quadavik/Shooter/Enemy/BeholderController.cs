@@ -91,7 +91,7 @@ namespace Quadavik.Shooter.Enemy
 					}
 					else
 					{
-						transform.position = v2;
+						transform.position = tp;
 					}
 
 

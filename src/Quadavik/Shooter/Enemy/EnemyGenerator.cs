@@ -175,9 +175,7 @@ namespace Quadavik.Shooter.Enemy
             }
             else
             {
-                // The fallback copies a Vector2 into a Vector3, so y becomes the circle's z and
-                // the height is 0.
-                enemy.transform.position = random;
+                enemy.transform.position = originPosition;
             }
 
             particleObject.transform.position = enemy.transform.position;

@@ -115,7 +115,7 @@ namespace Quadavik.Shooter.Enemy
                     }
                     else
                     {
-                        transform.position = random;
+                        transform.position = originPosition;
                     }
                     Instantiate(Resources.Load<GameObject>("Particles/EnemySpawn")).transform.position = transform.position;
 
@@ -192,9 +192,9 @@ namespace Quadavik.Shooter.Enemy
                     _animator.SetRunning(false);
                 }
 
-                // A fractional power of a negative angle gives NaN, so a left turn yields a NaN
-                // incline.
-                _animator.SetIncline(Mathf.Pow(Vector3.SignedAngle(targetDirection, direction.normalized, Vector3.up), 0.25f));
+                // The fourth root of the angle keeps its sign, so a left turn inclines the other way.
+                float angle = Vector3.SignedAngle(targetDirection, direction.normalized, Vector3.up);
+                _animator.SetIncline(Mathf.Sign(angle) * Mathf.Pow(Mathf.Abs(angle), 0.25f));
 
                 // Jumps when a Scenario collider is within 2 units straight ahead while grounded.
                 if (IsGrounded() && Physics.Raycast(new Ray(transform.position, transform.forward), out hit))

@@ -81,7 +81,7 @@ namespace Quadavik.Shooter.Game
 				_waveText.text = _enemyGenerator.GetWave().ToString();
 
 				// The second field shows hundredths, not seconds: 12.345 left shows "12:34".
-				_timeText.text = string.Format("{0}:{1}", Mathf.Floor(left).ToString("00"), ((left * 100) % 100).ToString("00"));
+				_timeText.text = string.Format("{0}:{1}", Mathf.Floor(left).ToString("00"), Mathf.Floor((left * 100) % 100).ToString("00"));
 			}
 		}
 

@@ -4,7 +4,7 @@ namespace Quadavik.Shooter.Sound {
   [RequireComponent(typeof(AudioSource))]
   public class SoundGenerator : MonoBehaviour {
     /// <summary>
-    /// Taken from the audio output rate in Start; it must be set before the audio callback runs.
+    /// Taken from the audio output rate in Awake; it must be set before the audio callback runs.
     /// </summary>
     private double _samplingFrequency;
 
@@ -98,7 +98,7 @@ namespace Quadavik.Shooter.Sound {
     /// <summary>
     /// Five frames of echo history, each 2048 samples.
     /// </summary>
-    void Start() {
+    void Awake() {
       last_data = new float[5][];
       for(int i = 0; i < last_data.Length; i++) {
         last_data[i] = new float[2048];
@@ -150,9 +150,10 @@ namespace Quadavik.Shooter.Sound {
         data[i] = (float)(System.Math.Tanh(val) * _gain);
         
         if(last_data != null) {
-          for(int j = 0; j < last_data.Length; j++) {
+          for(int j = 0; j < last_data.Length && i < last_data[j].Length; j++) {
             // Older frames weigh less: the weights are 5/5 down to 1/5 of _echo, read at the same
-            // sample index in each past buffer.
+            // sample index in each past buffer; a past buffer shorter than this one adds nothing
+            // past its end.
             data[i] += last_data[j][i]*_echo*(last_data.Length-j)/last_data.Length;
           }
         }
@@ -163,7 +164,7 @@ namespace Quadavik.Shooter.Sound {
       }
 
       // Shifts the history back one frame and stores the current output as the newest.
-      for(int i = 1; i < last_data.Length; i++) {
+      for(int i = last_data.Length - 1; i > 0; i--) {
         last_data[i] = (float[])last_data[i-1].Clone();
       }
       last_data[0] = (float[])data.Clone();

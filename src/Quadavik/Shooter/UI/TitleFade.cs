@@ -18,7 +18,7 @@ namespace Quadavik.Shooter.UI {
     void Update() {
       _time += Time.deltaTime;
       // Stays black for 1.5 s, then brightens over 3 s up to 0.75 of the target colour.
-      float value = Mathf.Clamp(_time - 1.5f, 0f, 3) * 0.75f;
+      float value = Mathf.Clamp(_time - 1.5f, 0f, 3) * 0.25f;
       _material.SetColor("_Color", _color*value);
     }
   }

@@ -34,6 +34,7 @@ namespace Quadavik.Shooter.UI {
 
     public void StartGame() {
       GoogleAnalyticsV4.instance.LogEvent("Navigation", "Click", "Start", 0);
+      StopCoroutine("FadeIn");
       StartCoroutine("FadeOutToMain");
     }
 
