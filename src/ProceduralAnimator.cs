@@ -110,10 +110,10 @@ public class ProceduralAnimator : MonoBehaviour
         Types[] types = new Types[] { Types.Target | Types.Lower | Types.Left, Types.Pole | Types.Lower | Types.Left, Types.Target | Types.Upper | Types.Left, Types.Pole | Types.Upper | Types.Left, Types.Target | Types.Lower | Types.Right, Types.Pole | Types.Lower | Types.Right, Types.Target | Types.Upper | Types.Right, Types.Pole | Types.Upper | Types.Right, Types.Lower | Types.Center, Types.Upper | Types.Center, Types.Lower | Types.Left | Types.Toe, Types.Lower | Types.Right | Types.Toe };
         for (int i = 0; i < _all.Length; i++)
         {
-            var file = _all[i];
-            _startPositions.Add(file, file.transform.localPosition);
-            _startRotations.Add(file, file.transform.localEulerAngles);
-            _types.Add(file, types[i]);
+            var bone = _all[i];
+            _startPositions.Add(bone, bone.transform.localPosition);
+            _startRotations.Add(bone, bone.transform.localEulerAngles);
+            _types.Add(bone, types[i]);
         }
     }
 
@@ -125,8 +125,8 @@ public class ProceduralAnimator : MonoBehaviour
         float distance = _distance;
         for (int i = 0; i < _all.Length; i++)
         {
-            var file = _all[i];
-            Types type = _types[file];
+            var bone = _all[i];
+            Types type = _types[bone];
             // The left hand and right foot (and the hips) use _speedTime. The left foot and right
             // hand (and the chest) use _speedTime + π, so each arm swings with the opposite leg.
             float time = HasFlag(type, Types.Left) ^ HasFlag(type, Types.Lower) ? _speedTime : _speedTime + Mathf.PI;
@@ -152,7 +152,7 @@ public class ProceduralAnimator : MonoBehaviour
                     {
                         height = Mathf.Lerp(Mathf.Sin(time * 2f) * 0.125f * distance * (1f + _run) - 1f, 2f, _jumping);
                         // The hips pitch forward by up to 20 degrees when running.
-                        file.transform.localEulerAngles = GetOffsetRotation(file, new Vector3(Mathf.Max(0f, _run) * 20f, 0f, 0f));
+                        bone.transform.localEulerAngles = GetOffsetRotation(bone, new Vector3(Mathf.Max(0f, _run) * 20f, 0f, 0f));
                     }
                 }
                 else
@@ -233,15 +233,15 @@ public class ProceduralAnimator : MonoBehaviour
 
                 // Offsets are in rig units. An offset of 4 at _scale 1 moves the bone 0.01 local
                 // units.
-                file.transform.localPosition = GetOffsetPosition(file, new Vector3(offset, radius, height) * 0.0025f * _scale);
+                bone.transform.localPosition = GetOffsetPosition(bone, new Vector3(offset, radius, height) * 0.0025f * _scale);
                 if (HasFlag(type, Types.Lower) && !HasFlag(type, Types.Center))
                 {
-                    file.transform.localEulerAngles = GetOffsetRotation(file, new Vector3((Mathf.Sin(time) * 20f * distance + 20f) * (1f - _jumping), 0f, 0f));
+                    bone.transform.localEulerAngles = GetOffsetRotation(bone, new Vector3((Mathf.Sin(time) * 20f * distance + 20f) * (1f - _jumping), 0f, 0f));
                 }
             }
             else
             {
-                file.transform.localEulerAngles = GetOffsetRotation(file, new Vector3(0f, (Mathf.Cos(time - Mathf.PI * 0.5f) + 1f) * 0.5f * 90f * distance, 0f));
+                bone.transform.localEulerAngles = GetOffsetRotation(bone, new Vector3(0f, (Mathf.Cos(time - Mathf.PI * 0.5f) + 1f) * 0.5f * 90f * distance, 0f));
             }
         }
     }

@@ -83,18 +83,18 @@ namespace Quadavik.Shooter {
     /// </summary>
     void InstantiateChunks(bool first) {
 
-      Vector3 cam_pos_normalized = GetNormalizedPlayerPosition();
+      Vector3 normalizedPlayerPosition = GetNormalizedPlayerPosition();
 
-      int xi = (int)(-_size + cam_pos_normalized.x);
-      int xf = (int)(_size + cam_pos_normalized.x);
+      int xi = (int)(-_size + normalizedPlayerPosition.x);
+      int xf = (int)(_size + normalizedPlayerPosition.x);
 
-      int zi = (int)(-_size + cam_pos_normalized.z);
-      int zf = (int)(_size + cam_pos_normalized.z);
+      int zi = (int)(-_size + normalizedPlayerPosition.z);
+      int zf = (int)(_size + normalizedPlayerPosition.z);
 
       for (int x = xi; x <= xf; x++) {
         for (int z = zi; z <= zf; z++) {
           Vector3 index = new Vector3(x, 0, z);
-          float distance = Vector3.Distance(index, cam_pos_normalized);
+          float distance = Vector3.Distance(index, normalizedPlayerPosition);
           // Trims the square scan to a circle of radius _size cells.
           if(distance > _size)
             continue;
@@ -269,20 +269,20 @@ namespace Quadavik.Shooter {
     /// again, then refills the grid once the player's cell changes.
     /// </summary>
     void Update() {
-      Vector3 cam_pos_normalized = GetNormalizedPlayerPosition();
+      Vector3 normalizedPlayerPosition = GetNormalizedPlayerPosition();
 
-      List<TerrainChunk> repoolTerrainChunks = new List<TerrainChunk>();
+      List<TerrainChunk> unpooledTerrainChunks = new List<TerrainChunk>();
       List<TerrainChunk> pooledTerrainChunks = new List<TerrainChunk>();
       foreach (KeyValuePair<Vector3, TerrainChunk> item in _chunks) {
         TerrainChunk terrainChunk = item.Value;
-        float distance = Vector3.Distance(GetNormalizedPosition(terrainChunk.transform.position), cam_pos_normalized);
+        float distance = Vector3.Distance(GetNormalizedPosition(terrainChunk.transform.position), normalizedPlayerPosition);
         bool inPool = _pool.Contains(terrainChunk);
         if(!inPool && distance > 10) {
           _pool.Add(terrainChunk);
           pooledTerrainChunks.Add(terrainChunk);
         } else if(inPool && distance < 10) {
           _pool.Remove(terrainChunk);
-          repoolTerrainChunks.Add(terrainChunk);
+          unpooledTerrainChunks.Add(terrainChunk);
         }
       }
 
@@ -293,14 +293,14 @@ namespace Quadavik.Shooter {
         _chunks.Remove(pos);
       }
 
-      foreach (TerrainChunk tc in repoolTerrainChunks) {
+      foreach (TerrainChunk tc in unpooledTerrainChunks) {
         Vector3 pos = GetNormalizedPosition(tc.transform.position);
         _chunks.Add(pos, tc);
       }
 
       // Grid positions are integers, so this only passes when the player enters a new cell.
-      if(Vector3.Distance(_lastPos, cam_pos_normalized) > 0.1f) {
-        _lastPos = cam_pos_normalized;
+      if(Vector3.Distance(_lastPos, normalizedPlayerPosition) > 0.1f) {
+        _lastPos = normalizedPlayerPosition;
         InstantiateChunks(false);
       }
     }

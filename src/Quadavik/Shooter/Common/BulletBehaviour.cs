@@ -285,7 +285,7 @@ namespace Quadavik.Shooter.Common
 
         }
 
-        public Weapon GetWearpon()
+        public Weapon GetWeapon()
         {
             return _weapon;
         }

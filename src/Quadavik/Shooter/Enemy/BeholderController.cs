@@ -79,19 +79,19 @@ namespace Quadavik.Shooter.Enemy
 				// player, on the ground found below it.
 				if (distanceToPlayer > 50f)
 				{
-					Vector2 v2 = UnityEngine.Random.insideUnitCircle;
+					Vector2 random = UnityEngine.Random.insideUnitCircle;
 					// The small y keeps the normalised vector from being zero if the circle sample
 					// is at the centre.
-					Vector3 tp = new Vector3(v2.x, 0.1f, v2.y);
-					tp = _player.transform.position + tp.normalized * 25f;
+					Vector3 originPosition = new Vector3(random.x, 0.1f, random.y);
+					originPosition = _player.transform.position + originPosition.normalized * 25f;
 					RaycastHit hit;
-					if (Physics.Raycast(new Ray(tp, Vector3.down), out hit, 100f))
+					if (Physics.Raycast(new Ray(originPosition, Vector3.down), out hit, 100f))
 					{
 						transform.position = hit.point + Vector3.up;
 					}
 					else
 					{
-						transform.position = tp;
+						transform.position = originPosition;
 					}
 
 
@@ -168,20 +168,20 @@ namespace Quadavik.Shooter.Enemy
 
 		private void Explode()
 		{
-			GameObject explosionPrefab = Instantiate(Resources.Load("Particles/Explosion")) as GameObject;
+			GameObject explosion = Instantiate(Resources.Load("Particles/Explosion")) as GameObject;
 
-			explosionPrefab.transform.forward = Vector3.up;
-			explosionPrefab.transform.position = transform.position;
+			explosion.transform.forward = Vector3.up;
+			explosion.transform.position = transform.position;
 
 			Vector3 direction = _player.transform.position - transform.position;
 			float distance = Vector3.Distance(transform.position, _player.transform.position) / 5f;
 			// Distance in units of 5, eased by inverse square and reduced by 0.1: at 0 units (1/1
 			// - 0.1) gives 0.9 and full 90 damage; at 5 units 1/2.25 - 0.1 ≈ 0.34.
-			float kickback = Mathf.Max(0, 1f / (Math.Max(1, Mathf.Pow(Mathf.Abs(distance) + 0.5f, 2))) - 0.1f);
+			float multiplier = Mathf.Max(0, 1f / (Math.Max(1, Mathf.Pow(Mathf.Abs(distance) + 0.5f, 2))) - 0.1f);
 			float maxDamage = 100 * GetDamageMultiplier();
-			float playerDamage = kickback * maxDamage;
+			float playerDamage = multiplier * maxDamage;
 
-			_player.Damage(playerDamage, direction, kickback * 150f, DamageType.Explosion);
+			_player.Damage(playerDamage, direction, multiplier * 150f, DamageType.Explosion);
 
 			FindObjectOfType<Cam.CameraController>().AddJitter(0.1f, transform.position);
 

@@ -130,11 +130,11 @@ namespace Quadavik.Shooter.Enemy
                     // A bullet is created every frame while the player is in range, and Shoot
                     // decides whether it fires.
                     GameObject instantiatedBullet = Instantiate(Resources.Load<GameObject>("Particles/EnemyBullet"));
-                    BulletBehaviour script = instantiatedBullet.AddComponent<BulletBehaviour>();
-                    script.SetWeapon(_weapon);
-                    script.SetForward(direction);
+                    BulletBehaviour bullet = instantiatedBullet.AddComponent<BulletBehaviour>();
+                    bullet.SetWeapon(_weapon);
+                    bullet.SetForward(direction);
                     instantiatedBullet.layer = LayerMask.NameToLayer("EnemyBullets");
-                    if (Shoot(direction.normalized, script))
+                    if (Shoot(direction.normalized, bullet))
                     {
                         Vector3 dirNormalized = direction;
                         dirNormalized.y = 0;
@@ -145,16 +145,16 @@ namespace Quadavik.Shooter.Enemy
                 IEnemy[] others = FindObjectsOfType<Mover>().OfType<IEnemy>().ToArray();
                 foreach(IEnemy enemy in others)
                 {
-                    var og = enemy as Mover;
-                    if(og == this)
+                    var other = enemy as Mover;
+                    if(other == this)
                     {
                         continue;
                     }
 
-                    var otherDistance = Vector3.Distance(og.transform.position , transform.position);
+                    var otherDistance = Vector3.Distance(other.transform.position , transform.position);
                     // Pushes away from each other enemy in proportion to 1/d², divided among all
                     // enemies; two enemies in the same spot give a division by zero.
-                    direction = direction - (og.transform.position - transform.position) * (150 * _friendAvoidance /(others.Length * Mathf.Pow(otherDistance, 2)));
+                    direction = direction - (other.transform.position - transform.position) * (150 * _friendAvoidance /(others.Length * Mathf.Pow(otherDistance, 2)));
                 }
 
                 // Repels from the player too; net attraction remains since the chase term is

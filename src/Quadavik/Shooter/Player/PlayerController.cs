@@ -342,7 +342,7 @@ namespace Quadavik.Shooter.Player
 		/// </summary>
 		private Vector3 VerticalAutoAim(Vector3 shootDirection)
 		{
-			float dotThresol = 30f;
+			float angleThreshold = 30f;
 			float verticalMultiplier = 0f;
 			IEnemy shootTarget = null;
 
@@ -357,10 +357,10 @@ namespace Quadavik.Shooter.Player
 					dirV.y = 0;
 					Vector3 dirGun = (dirEn - dirV);
 
-					float dot = Vector3.Angle(shootDirection, dirGun);
-					if (dot < dotThresol)
+					float angle = Vector3.Angle(shootDirection, dirGun);
+					if (angle < angleThreshold)
 					{
-						dotThresol = dot;
+						angleThreshold = angle;
 						shootTarget = enemy;
 						float distance = Vector3.Distance(dirEn, dirV);
 						// Height over horizontal distance is the slope; the horizontal part is

@@ -29,7 +29,7 @@ namespace Quadavik.Shooter.Sound {
     /// <summary>
     /// Not read by any code in this class.
     /// </summary>
-    private readonly float[][] _speedCorelation = {
+    private readonly float[][] _speedCorrelation = {
       new float[]{0, 260},
       new float[]{31, 220},
       new float[]{62, 180},
@@ -93,15 +93,15 @@ namespace Quadavik.Shooter.Sound {
 
     private long _index;
 
-    private float[][] last_data; 
+    private float[][] _lastData; 
 
     /// <summary>
     /// Five frames of echo history, each 2048 samples.
     /// </summary>
     void Awake() {
-      last_data = new float[5][];
-      for(int i = 0; i < last_data.Length; i++) {
-        last_data[i] = new float[2048];
+      _lastData = new float[5][];
+      for(int i = 0; i < _lastData.Length; i++) {
+        _lastData[i] = new float[2048];
       }
       _samplingFrequency = AudioSettings.outputSampleRate;
       _phase = new double[_chord.Length];
@@ -149,12 +149,12 @@ namespace Quadavik.Shooter.Sound {
         // Tanh softly limits the averaged mix before gain is applied.
         data[i] = (float)(System.Math.Tanh(val) * _gain);
         
-        if(last_data != null) {
-          for(int j = 0; j < last_data.Length && i < last_data[j].Length; j++) {
+        if(_lastData != null) {
+          for(int j = 0; j < _lastData.Length && i < _lastData[j].Length; j++) {
             // Older frames weigh less: the weights are 5/5 down to 1/5 of _echo, read at the same
             // sample index in each past buffer; a past buffer shorter than this one adds nothing
             // past its end.
-            data[i] += last_data[j][i]*_echo*(last_data.Length-j)/last_data.Length;
+            data[i] += _lastData[j][i]*_echo*(_lastData.Length-j)/_lastData.Length;
           }
         }
 
@@ -164,10 +164,10 @@ namespace Quadavik.Shooter.Sound {
       }
 
       // Shifts the history back one frame and stores the current output as the newest.
-      for(int i = last_data.Length - 1; i > 0; i--) {
-        last_data[i] = (float[])last_data[i-1].Clone();
+      for(int i = _lastData.Length - 1; i > 0; i--) {
+        _lastData[i] = (float[])_lastData[i-1].Clone();
       }
-      last_data[0] = (float[])data.Clone();
+      _lastData[0] = (float[])data.Clone();
     }
   }
 }
