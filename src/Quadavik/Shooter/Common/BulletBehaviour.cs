@@ -218,7 +218,7 @@ namespace Quadavik.Shooter.Common
             RaycastHit hit;
             // The ray is 10% longer than this frame's step, but a hit only counts inside the step
             // itself, which keeps fast bullets from passing through thin colliders.
-            if(Physics.Raycast(new Ray(transform.position, nextPosition), out hit, nextPosition.magnitude*1.1f , (int)_hitLayer))
+            if(Physics.Raycast(new Ray(transform.position, nextPosition), out hit, nextPosition.magnitude*1.1f , _hitLayer))
             {
                 if(Vector3.Distance(transform.position, hit.point) < nextPosition.magnitude)
                 {

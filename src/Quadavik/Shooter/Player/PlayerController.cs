@@ -163,7 +163,7 @@ namespace Quadavik.Shooter.Player
 			{
 				if (_powerupTimer < 0f)
 				{
-					GameObject go = (GameObject)Instantiate(Resources.Load<GameObject>("Prefabs/SoundPlayer"));
+					GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/SoundPlayer"));
 					go.transform.position = transform.position;
 					go.GetComponent<RandomAudio>().SetClips(new AudioClip[] { _powerupOffClip });
 
@@ -195,7 +195,7 @@ namespace Quadavik.Shooter.Player
 					strength *= 1.5f;
 				}
 
-				GameObject go = (GameObject)Instantiate(Resources.Load<GameObject>("Prefabs/SoundPlayer"));
+				GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/SoundPlayer"));
 				go.transform.position = transform.position;
 				go.GetComponent<RandomAudio>().SetClips(new AudioClip[] { _jumpClip });
 
