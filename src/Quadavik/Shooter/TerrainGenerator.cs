@@ -265,7 +265,7 @@ namespace Quadavik.Shooter {
     }
 
     /// <summary>
-    /// Pools chunks more than 10 cells from the player and takes back any that come within range
+    /// Pools chunks more than _size cells from the player and takes back any that come within range
     /// again, then refills the grid once the player's cell changes.
     /// </summary>
     void Update() {
@@ -277,10 +277,10 @@ namespace Quadavik.Shooter {
         TerrainChunk terrainChunk = item.Value;
         float distance = Vector3.Distance(GetNormalizedPosition(terrainChunk.transform.position), normalizedPlayerPosition);
         bool inPool = _pool.Contains(terrainChunk);
-        if(!inPool && distance > 10) {
+        if(!inPool && distance > _size) {
           _pool.Add(terrainChunk);
           pooledTerrainChunks.Add(terrainChunk);
-        } else if(inPool && distance < 10) {
+        } else if(inPool && distance < _size) {
           _pool.Remove(terrainChunk);
           unpooledTerrainChunks.Add(terrainChunk);
         }
