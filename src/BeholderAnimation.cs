@@ -61,13 +61,13 @@ public class BeholderAnimation : MonoBehaviour
         _lowerMouth.transform.localEulerAngles = GetOffsetRotation(_lowerMouth, new Vector3(-value * 15f, 0f, 0f));
     }
 
-    private Vector3 GetOffsetPosition(GameObject go, Vector3 vector3)
+    private Vector3 GetOffsetPosition(GameObject go, Vector3 offset)
     {
-        return _startPositions[go] + vector3;
+        return _startPositions[go] + offset;
     }
 
-    private Vector3 GetOffsetRotation(GameObject go, Vector3 vector3)
+    private Vector3 GetOffsetRotation(GameObject go, Vector3 offset)
     {
-        return _startRotations[go] + vector3;
+        return _startRotations[go] + offset;
     }
 }

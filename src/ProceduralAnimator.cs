@@ -254,14 +254,14 @@ public class ProceduralAnimator : MonoBehaviour
         return (type1 & type2) == type2;
     }
 
-    private Vector3 GetOffsetPosition(GameObject go, Vector3 vector3)
+    private Vector3 GetOffsetPosition(GameObject go, Vector3 offset)
     {
-        return _startPositions[go] + vector3;
+        return _startPositions[go] + offset;
     }
 
-    private Vector3 GetOffsetRotation(GameObject go, Vector3 vector3)
+    private Vector3 GetOffsetRotation(GameObject go, Vector3 offset)
     {
-        return _startRotations[go] + vector3;
+        return _startRotations[go] + offset;
     }
 
     public void SetRunning(bool b)
